@@ -1,0 +1,10 @@
+namespace ConetCommon.Logs
+{
+    /// <summary>
+    /// Log categories.
+    /// </summary>
+    public enum LogTypes
+    {
+        Others,
+    }
+}
