@@ -3455,7 +3455,7 @@ namespace Conet
                             // The reply's IPv4 entry object is stored directly, and its Port2
                             // protocol is then taken from the product table for this product id.
                             item2.ConnectionInfo.IPv4[0] = theRes.ConnectionInfo.IPv4[0];
-                            item2.ConnectionInfo.IPv4[0].Port2.CommMethod = this.ProductInfo[theRes.DeviceId.ProductId].Protocol;
+                            item2.ConnectionInfo.IPv4[0].Port2.CommMethod = this.ProductInfo?[theRes.DeviceId.ProductId].Protocol ?? item2.ConnectionInfo.IPv4[0].Port2.CommMethod;
                             item2.HardwareInfo = theRes.HardwareInfo;
                         }
                     }
