@@ -34,7 +34,13 @@ namespace DeviceStandIn
             this.Name = settings.TryGetProperty("name", out var n) ? n.GetString() : string.Empty;
             this.IpAddress = settings.TryGetProperty("ip", out var ip) ? ip.GetString() : "10.99.0.2";
             this.Answering = true;
+            this.Files = new DeviceFileStore(settings);
         }
+
+        /// <summary>
+        /// The device's files and its answers to file commands.
+        /// </summary>
+        public DeviceFileStore Files { get; }
 
         /// <summary>
         /// The device's id.
@@ -85,6 +91,12 @@ namespace DeviceStandIn
                 case ConetEnums.ConetCommandCode.SimpleLink:
                     this.TakeLink(data);
                     return this.Reply(header, ConetEnums.ConetCommandCode.DeviceSimpleSearch, this.SimpleSearchBody());
+                case ConetEnums.ConetCommandCode.FileUpload:
+                case ConetEnums.ConetCommandCode.FileGetList:
+                case ConetEnums.ConetCommandCode.FileDownload:
+                case ConetEnums.ConetCommandCode.FileDelete:
+                    byte[] body = this.Files.Answer(header.CommandCode, data);
+                    return body == null ? null : this.Reply(header, header.CommandCode, body);
                 default:
                     return null;
             }
