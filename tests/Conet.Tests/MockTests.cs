@@ -49,7 +49,10 @@ namespace Conet.Tests
             var devs = ConetManager.Instance.UpdateDevices(ConetManager.UpdateTypes.MockSearch);
             Assert.Equal("Mock Unit 31000", devs["031000000000000000000001"].Name);
             Assert.Equal("Mock Unit 52000", devs["052000000000000000000002"].Name);
-            Assert.True(devs["031000000000000000000001"].DeviceId.Type.HasFlag(ConetEnums.DeviceTypes.Mock));
+            var id = devs["031000000000000000000001"].DeviceId;
+            Assert.True(id.Type.HasFlag(ConetEnums.DeviceTypes.Mock));
+            Assert.Equal(ConetManager.ComProcResult.Success, ConetManager.Instance.GetUnitName(id));
+            Assert.Equal(ConetManager.ComProcResult.Success, ConetManager.Instance.GetTimeInfo(id));
         }
 
         /// <summary>
@@ -68,6 +71,7 @@ namespace Conet.Tests
             Assert.Equal(ConetManager.ComProcResult.Success, m.SetTimeInfo(dev.DeviceId, new DateTime(2030, 1, 2)));
             Assert.Equal(ConetManager.ComProcResult.Success, m.SetSntpInfo(dev.DeviceId, new Conet.Models.Sntp { ServerAddress = "10.9.9.9", Interval = 60 }));
             Assert.Equal(ConetManager.ComProcResult.Success, m.SetMainIpv6(dev.DeviceId, new Conet.Models.EthernetOptions { IpAddress = "fd00::5" }));
+            Assert.Equal(ConetManager.ComProcResult.Success, m.SetOperationStatus(dev.DeviceId, ConetEnums.OperationTypes.Unsupported));
             m.DeleteDetectedDevs();
             var again = m.UpdateDevices(ConetManager.UpdateTypes.MockSearch)["031000000000000000000001"];
             Assert.Equal("Renamed", again.Name);
@@ -77,6 +81,7 @@ namespace Conet.Tests
             Assert.Equal(new DateTime(2030, 1, 2), again.Status.ClockTime);
             Assert.Equal("10.9.9.9", again.Sntp.ServerAddress);
             Assert.Equal("fd00::5", again.ConnectionInfo.IPv6[0].IpAddress);
+            Assert.Equal(ConetEnums.OperationTypes.Unsupported, again.Status.Operation);
         }
 
         /// <summary>
