@@ -30,16 +30,16 @@ namespace Conet.Tests
         public void ListIdentityFindsIdentities()
         {
             // Both cases in one test: the manager keeps the matching products it finds once.
-            var devs = Search();
-            var a = devs["FD002B0000D8010201020304"];
-            var b = devs["FD000C000001000100000005"];
-            Assert.Equal("EnipUnitA", a.Name);
-            Assert.Equal("EnipUnitB", b.Name);
-            Assert.Equal("10.99.0.2", a.ConnectionInfo.IPv4[0].IpAddress);
-            Assert.Equal(ConetEnums.ConnectionTypes.EtherNetIp, a.ConnectionInfo.Type);
-            Assert.DoesNotContain(devs.Values, d => d.Name == "EnipCut");
             try
             {
+                var devs = Search();
+                var a = devs["FD002B0000D8010201020304"];
+                var b = devs["FD000C000001000100000005"];
+                Assert.Equal("EnipUnitA", a.Name);
+                Assert.Equal("EnipUnitB", b.Name);
+                Assert.Equal("10.99.0.2", a.ConnectionInfo.IPv4[0].IpAddress);
+                Assert.Equal(ConetEnums.ConnectionTypes.EtherNetIp, a.ConnectionInfo.Type);
+                Assert.DoesNotContain(devs.Values, d => d.Name == "EnipCut");
                 ConetManager.Instance.ProductInfo = new Dictionary<int, Product>
                 {
                     [0xFC0102] = new Product { Key = 0xFC0102, VenderId = "216", DeviceId = "258" },
