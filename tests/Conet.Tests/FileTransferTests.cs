@@ -18,10 +18,6 @@ namespace Conet.Tests
     [Collection("StandIn")]
     public class FileTransferTests
     {
-        // Set to null once the stand-in answers FileTransferInfo and the file security
-        // definitions (register work, another branch); every file job reads them first.
-        private const string NeedsRegisters = "needs the stand-in's file register answers";
-
         private readonly StandInFixture fixture;
 
         /// <summary>
@@ -62,7 +58,7 @@ namespace Conet.Tests
         /// <summary>
         /// Over three fragments go up with progress into the device's folder and come back the same.
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void UploadThenDownloadGivesSameBytes()
         {
             var dev = Find("OpenUnit");
@@ -86,7 +82,7 @@ namespace Conet.Tests
         /// <summary>
         /// A firmware upload sends the Firmware type: the device takes it as its image, not as a file.
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void FirmwareUploadGoesToTheImage()
         {
             var dev = Find("OpenUnit");
@@ -99,7 +95,7 @@ namespace Conet.Tests
         /// <summary>
         /// A listing after mkdir and upload gives every entry over pages of 64, with attributes.
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void ListGivesAllEntriesOverPages()
         {
             var dev = Find("OpenUnit");
@@ -124,7 +120,7 @@ namespace Conet.Tests
         /// <summary>
         /// A deleted file or directory is gone: download and list give InvalidOperation (FilePath).
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void DeleteRemovesFileAndDirectory()
         {
             var dev = Find("OpenUnit");
@@ -144,7 +140,7 @@ namespace Conet.Tests
         /// <summary>
         /// The async forms report their results through the completed callbacks.
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void AsyncFormsReportThroughCompletedCallbacks()
         {
             var dev = Find("OpenUnit");
@@ -166,7 +162,7 @@ namespace Conet.Tests
         /// <summary>
         /// An upload to a path the file security refuses gives OperationLimiting.
         /// </summary>
-        [Fact(Skip = NeedsRegisters)]
+        [Fact]
         public void UploadToRefusedPathIsLimited()
         {
             var dev = Find("SecureUnit");
