@@ -79,6 +79,14 @@ namespace DeviceStandIn
             this.Set(ConetEnums.RegisterId.WarningInfo, new ConetRegisterDataObject { WarningInfo = new ConetRegisterDataObject.TRegWarningInfo { Warnings = errors } });
             var events = Enumerable.Range(1, 10).Select(x => new DeviceEvent { Id = (ushort)x, Code = (ushort)(100 + x), Time = new DateTime(2026, 1, 1).AddMinutes(x) }).ToList();
             this.Set(ConetEnums.RegisterId.PushInfo, new ConetRegisterDataObject { PushLogInfo = new ConetRegisterDataObject.TRegPushLogInfo { Events = events } });
+            if (settings.TryGetProperty("unsupported", out var un))
+            {
+                foreach (var entry in un.EnumerateArray())
+                {
+                    this.registers.Remove(Enum.Parse<ConetEnums.RegisterId>(entry.GetString()));
+                }
+            }
+
             if (settings.TryGetProperty("registerSecurity", out var rs))
             {
                 foreach (var entry in rs.EnumerateObject())
@@ -127,6 +135,11 @@ namespace DeviceStandIn
         public bool Answering { get; set; }
 
         /// <summary>
+        /// While above zero, each frame is answered with these many junk bytes instead.
+        /// </summary>
+        public int JunkReplies { get; set; }
+
+        /// <summary>
         /// Gives the reply frame for a request frame, or null when it does not answer.
         /// </summary>
         public byte[] Answer(byte[] frame)
@@ -134,6 +147,12 @@ namespace DeviceStandIn
             if (!this.Answering)
             {
                 return null;
+            }
+
+            if (this.JunkReplies > 0)
+            {
+                this.JunkReplies--;
+                return new byte[] { 0xDE, 0xAD };
             }
 
             ConetCommandBase.ReadFrame(frame, out var header, out var security, out var data);

@@ -128,7 +128,7 @@ namespace Conet.Tests
 
         /// <summary>
         /// SNTP asks for OfficialEncryption: the session key comes RSA-encrypted and the payload
-        /// goes AES-encrypted both ways.
+        /// goes AES-encrypted both ways. A register the device lacks gives NotSupported.
         /// </summary>
         [Fact]
         public void EncryptedRoundTrip()
@@ -141,6 +141,7 @@ namespace Conet.Tests
             Assert.Equal(ComProcResult.Success, M.GetSntpInfo(dev.DeviceId));
             Assert.Equal("10.99.0.1", dev.Sntp.ServerAddress);
             Assert.Equal(30, dev.Sntp.Interval);
+            Assert.Equal(ComProcResult.NotSupported, M.GetSerialCom(dev.DeviceId));
         }
 
         /// <summary>
