@@ -1,6 +1,7 @@
 namespace Conet.Example
 {
     using System;
+    using System.Net;
     using System.Threading;
     using Conet.Models;
 
@@ -12,6 +13,10 @@ namespace Conet.Example
         public static void Main()
         {
             ConetManager manager = ConetManager.Instance;
+
+            // Devices that ask for a password get the one in CONET_PASSWORD; without it they cancel.
+            string password = Environment.GetEnvironmentVariable("CONET_PASSWORD");
+            manager.ConetPasswordInputFunction = id => password == null ? null : new NetworkCredential(string.Empty, password).SecurePassword;
             manager.OpenConetComm();
 
             // Replies to the first broadcast are read by the second call.
