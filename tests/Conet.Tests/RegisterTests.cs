@@ -53,6 +53,7 @@ namespace Conet.Tests
             Assert.Equal(ComProcResult.Success, M.SetResponseFilter(id, new byte[] { 1, 2 }));
             Assert.Equal(ComProcResult.Success, M.SetOperationStatus(id, ConetEnums.OperationTypes.Unsupported));
             Assert.Equal(ComProcResult.Success, M.SetTimeInfo(id, new DateTime(2030, 5, 6, 7, 8, 9)));
+            Assert.Equal(ComProcResult.Success, M.SetMainIpv4(id, new EthernetOptions { IpAddress = "10.99.0.2", Subnet = "255.255.255.0" }));
             Assert.Equal(ComProcResult.Success, M.SetMainIpv6(id, new EthernetOptions { IpAddress = "fd00::9" }));
             Assert.Equal(ComProcResult.Success, M.SetSerialCom(id, new SerialOptions { PortName = "COM3", BaudRate = 19200 }));
             dev.ResponseFilter = null;
@@ -67,7 +68,7 @@ namespace Conet.Tests
             Assert.Equal(new byte[] { 1, 2 }, dev.ResponseFilter);
             Assert.Equal(ConetEnums.OperationTypes.Unsupported, dev.Status.Operation);
             Assert.Equal(new DateTime(2030, 5, 6, 7, 8, 9), dev.Status.ClockTime);
-            Assert.Equal("10.99.0.2", dev.ConnectionInfo.IPv4[0].IpAddress);
+            Assert.Equal("255.255.255.0", dev.ConnectionInfo.IPv4[0].Subnet);
             Assert.Equal("fd00::9", dev.ConnectionInfo.IPv6[0].IpAddress);
             Assert.Equal("COM3", dev.ConnectionInfo.SerialOptions.PortName);
             Assert.Equal(1024, dev.HardwareInfo.UploadFragmentSize);
