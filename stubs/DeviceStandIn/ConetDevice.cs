@@ -135,7 +135,7 @@ namespace DeviceStandIn
         public bool Answering { get; set; }
 
         /// <summary>
-        /// While above zero, each frame is answered with these many junk bytes instead.
+        /// While above zero, each frame is answered with two junk bytes instead, one fewer each time.
         /// </summary>
         public int JunkReplies { get; set; }
 
