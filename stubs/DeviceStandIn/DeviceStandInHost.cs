@@ -7,24 +7,17 @@ namespace DeviceStandIn
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using System.Net;
-    using System.Net.Sockets;
     using System.Text.Json;
-    using System.Threading;
     using Conet.Drivers.Conet;
 
     /// <summary>
     /// Runs every device of one settings file until disposed.
     /// </summary>
-    public class DeviceStandInHost : IDisposable
+    public class DeviceStandInHost : UdpResponder
     {
         private readonly List<ConetDevice> devices = new List<ConetDevice>();
 
         private readonly List<IDisposable> responders = new List<IDisposable>();
-
-        private UdpClient socket;
-
-        private Thread thread;
 
         /// <summary>
         /// The Conet devices played.
@@ -63,54 +56,41 @@ namespace DeviceStandIn
                 }
             }
 
-            host.socket = new UdpClient(new IPEndPoint(IPAddress.Any, ConetComm.ConetPort));
-            host.thread = new Thread(host.Run) { IsBackground = true };
-            host.thread.Start();
+            host.Listen(ConetComm.ConetPort);
             return host;
         }
 
         /// <summary>
         /// Stops answering and closes the sockets.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
-            this.socket?.Close();
-            this.thread?.Join(1000);
+            base.Dispose();
             this.responders.ForEach(x => x.Dispose());
             this.responders.Clear();
         }
 
-        private void Run()
+        /// <inheritdoc/>
+        protected override IEnumerable<byte[]> Answer(byte[] frame)
         {
-            while (true)
+            var replies = new List<byte[]>();
+            foreach (var device in this.devices)
             {
-                IPEndPoint from = null;
-                byte[] frame;
                 try
                 {
-                    frame = this.socket.Receive(ref from);
+                    byte[] reply = device.Answer(frame);
+                    if (reply != null)
+                    {
+                        replies.Add(reply);
+                    }
                 }
                 catch (Exception)
                 {
-                    return;
-                }
-
-                foreach (var device in this.devices)
-                {
-                    try
-                    {
-                        byte[] reply = device.Answer(frame);
-                        if (reply != null)
-                        {
-                            this.socket.Send(reply, reply.Length, from);
-                        }
-                    }
-                    catch (Exception)
-                    {
-                        // A malformed frame gets no answer.
-                    }
+                    // A malformed frame gets no answer.
                 }
             }
+
+            return replies;
         }
     }
 }

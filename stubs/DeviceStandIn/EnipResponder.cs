@@ -7,25 +7,21 @@ namespace DeviceStandIn
 {
     using System;
     using System.Buffers.Binary;
+    using System.Collections.Generic;
     using System.IO;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
     using System.Text.Json;
-    using System.Threading;
     using Conet.Drivers.EtherNetIp;
     using Conet.Drivers.EtherNetIp.ExplicitCommands;
 
     /// <summary>
     /// Plays the EtherNet/IP identities of devices.json.
     /// </summary>
-    public class EnipResponder : IDisposable
+    public class EnipResponder : UdpResponder
     {
         private readonly JsonElement identities;
-
-        private UdpClient socket;
-
-        private Thread thread;
 
         /// <summary>
         /// Takes the identity array.
@@ -45,18 +41,7 @@ namespace DeviceStandIn
         /// </summary>
         public void Start()
         {
-            this.socket = new UdpClient(new IPEndPoint(IPAddress.Any, EtherNetIpSearch.EtherNetIpPort));
-            this.thread = new Thread(this.Run) { IsBackground = true };
-            this.thread.Start();
-        }
-
-        /// <summary>
-        /// Stops answering.
-        /// </summary>
-        public void Dispose()
-        {
-            this.socket?.Close();
-            this.thread?.Join(1000);
+            this.Listen(EtherNetIpSearch.EtherNetIpPort);
         }
 
         private static int Number(JsonElement d, string name)
@@ -99,39 +84,19 @@ namespace DeviceStandIn
             return truncate > 0 ? frame[..truncate] : frame;
         }
 
-        private void Run()
+        /// <inheritdoc/>
+        protected override IEnumerable<byte[]> Answer(byte[] request)
         {
-            while (true)
+            var replies = new List<byte[]>();
+            if (Answering && request.Length >= 24 && BinaryPrimitives.ReadUInt16LittleEndian(request) == ListIdentityCommand.ListIdentityCode)
             {
-                IPEndPoint from = null;
-                byte[] request;
-                try
-                {
-                    request = this.socket.Receive(ref from);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                if (!Answering || request.Length < 24 || BinaryPrimitives.ReadUInt16LittleEndian(request) != ListIdentityCommand.ListIdentityCode)
-                {
-                    continue;
-                }
-
                 foreach (var d in this.identities.EnumerateArray())
                 {
-                    try
-                    {
-                        byte[] reply = Reply(request, d);
-                        this.socket.Send(reply, reply.Length, from);
-                    }
-                    catch (Exception)
-                    {
-                        // The reply goes to a closed socket or a sender gone away.
-                    }
+                    replies.Add(Reply(request, d));
                 }
             }
+
+            return replies;
         }
     }
 }

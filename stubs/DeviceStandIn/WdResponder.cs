@@ -9,10 +9,7 @@ namespace DeviceStandIn
 {
     using System;
     using System.Collections.Generic;
-    using System.Net;
-    using System.Net.Sockets;
     using System.Text.Json;
-    using System.Threading;
     using Conet.Drivers.Conet;
     using Conet.Models;
     using Conet.Types;
@@ -20,7 +17,7 @@ namespace DeviceStandIn
     /// <summary>
     /// Plays the WD devices of devices.json.
     /// </summary>
-    public class WdResponder : IDisposable
+    public class WdResponder : UdpResponder
     {
         private readonly object sync = new object();
 
@@ -30,10 +27,6 @@ namespace DeviceStandIn
         private readonly Dictionary<string, string> names = new Dictionary<string, string>();
 
         private readonly Dictionary<string, EthernetOptions> entries = new Dictionary<string, EthernetOptions>();
-
-        private UdpClient socket;
-
-        private Thread thread;
 
         /// <summary>
         /// Takes the device array.
@@ -60,18 +53,7 @@ namespace DeviceStandIn
         /// </summary>
         public void Start()
         {
-            this.socket = new UdpClient(new IPEndPoint(IPAddress.Any, ConetComm.WdPort));
-            this.thread = new Thread(this.Run) { IsBackground = true };
-            this.thread.Start();
-        }
-
-        /// <summary>
-        /// Stops answering.
-        /// </summary>
-        public void Dispose()
-        {
-            this.socket?.Close();
-            this.thread?.Join(1000);
+            this.Listen(ConetComm.WdPort);
         }
 
         private static string Text(JsonElement d, string name)
@@ -84,36 +66,8 @@ namespace DeviceStandIn
             return d.TryGetProperty(name, out var v) ? v.GetInt32() : otherwise;
         }
 
-        private void Run()
-        {
-            while (true)
-            {
-                IPEndPoint from = null;
-                byte[] frame;
-                try
-                {
-                    frame = this.socket.Receive(ref from);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                try
-                {
-                    foreach (byte[] reply in this.Answer(frame))
-                    {
-                        this.socket.Send(reply, reply.Length, from);
-                    }
-                }
-                catch (Exception)
-                {
-                    // A malformed frame gets no answer.
-                }
-            }
-        }
-
-        private List<byte[]> Answer(byte[] frame)
+        /// <inheritdoc/>
+        protected override IEnumerable<byte[]> Answer(byte[] frame)
         {
             var replies = new List<byte[]>();
             var reader = new ConetDataReader(frame);
