@@ -56,13 +56,12 @@ namespace DeviceStandIn
         public ConetDevice(JsonElement settings)
         {
             this.Id = new DeviceId(Convert.FromHexString(settings.GetProperty("id").GetString()));
-            this.Name = settings.TryGetProperty("name", out var n) ? n.GetString() : string.Empty;
             this.IpAddress = settings.TryGetProperty("ip", out var ip) ? ip.GetString() : "10.99.0.2";
             this.Answering = true;
             this.Files = new DeviceFileStore(settings);
             this.password = settings.TryGetProperty("password", out var pw) ? pw.GetString() : null;
             this.lockoutCount = settings.TryGetProperty("lockoutCount", out var lc) ? lc.GetInt32() : int.MaxValue;
-            this.Set(ConetEnums.RegisterId.Name, new ConetRegisterDataObject { Name = this.Name });
+            this.Set(ConetEnums.RegisterId.Name, new ConetRegisterDataObject { Name = settings.TryGetProperty("name", out var n) ? n.GetString() : string.Empty });
             this.Set(ConetEnums.RegisterId.HardwareInfo, new ConetRegisterDataObject { HardwareInfo = new HardwareInfo { UploadFragmentSize = 1024 } });
             this.Set(ConetEnums.RegisterId.ResponceFilter, new ConetRegisterDataObject { ResponceFilter = new byte[0] });
             this.Set(ConetEnums.RegisterId.OperationStatus, new ConetRegisterDataObject());
@@ -120,9 +119,9 @@ namespace DeviceStandIn
         public DeviceId Id { get; }
 
         /// <summary>
-        /// The device's name.
+        /// The device's unit name, as its Name register holds it.
         /// </summary>
-        public string Name { get; set; }
+        public string Name => this.registers[ConetEnums.RegisterId.Name].Name;
 
         /// <summary>
         /// The IPv4 address it reports.
@@ -382,7 +381,7 @@ namespace DeviceStandIn
         private byte[] FullSearchBody()
         {
             var writer = new ConetDataWriter();
-            writer.WriteString(this.registers[ConetEnums.RegisterId.Name].Name);
+            writer.WriteString(this.Name);
             this.WriteStatus(writer);
             writer.WriteUInt16(0);
             writer.WriteEthernetOptions(new EthernetOptions { IpAddress = this.IpAddress });
