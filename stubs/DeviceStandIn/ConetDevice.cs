@@ -383,7 +383,7 @@ namespace DeviceStandIn
             var writer = new ConetDataWriter();
             writer.WriteString(this.Name);
             this.WriteStatus(writer);
-            writer.WriteUInt16(0);
+            writer.WriteUInt16((ushort)ConetEnums.ConnectionTypes.IPv4);
             writer.WriteEthernetOptions(new EthernetOptions { IpAddress = this.IpAddress });
             writer.WriteEthernetOptions(null);
             writer.WriteSerialOptions(null);

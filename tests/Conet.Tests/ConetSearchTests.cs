@@ -78,8 +78,9 @@ namespace Conet.Tests
         }
     
         /// <summary>
-        /// A simple search adds unknown devices without their full search data. (Their NotFoundCnt
-        /// of uint.MaxValue is reset here by the copy answered to the second local address.)
+        /// A simple search adds unknown devices without their full search data, which the next full
+        /// search fills in. (Their NotFoundCnt of uint.MaxValue is reset here by the copy answered
+        /// to the second local address.)
         /// </summary>
         [Fact]
         public void SimpleSearchAddsUnknownDevices()
@@ -89,6 +90,10 @@ namespace Conet.Tests
             Thread.Sleep(500);
             var devs = ConetManager.Instance.UpdateDevices(ConetManager.UpdateTypes.None).Values;
             Assert.Contains(devs, d => d.DeviceId.Key == "0A0B0C000000000000000001" && d.Name == string.Empty && d.DetectedType == ConetManager.UpdateTypes.ConetSimpleSearch);
+            var dev = devs.First(d => d.DeviceId.Key == "0A0B0C000000000000000001");
+            Search(ConetManager.UpdateTypes.ConetSearch, "OpenUnit");
+            Assert.Equal(ConetEnums.ConnectionTypes.IPv4, dev.ConnectionInfo.Type);
+            Assert.Equal("10.99.0.2", dev.ConnectionInfo.IPv4[0].IpAddress);
         }
 
         /// <summary>
