@@ -32,11 +32,6 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// False makes every identity ignore requests, so that a search round can end empty.
-        /// </summary>
-        public static bool Answering { get; set; } = true;
-
-        /// <summary>
         /// Starts answering.
         /// </summary>
         public void Start()
@@ -88,7 +83,7 @@ namespace DeviceStandIn
         protected override IEnumerable<byte[]> Answer(byte[] request)
         {
             var replies = new List<byte[]>();
-            if (Answering && request.Length >= 24 && BinaryPrimitives.ReadUInt16LittleEndian(request) == ListIdentityCommand.ListIdentityCode)
+            if (request.Length >= 24 && BinaryPrimitives.ReadUInt16LittleEndian(request) == ListIdentityCommand.ListIdentityCode)
             {
                 foreach (var d in this.identities.EnumerateArray())
                 {

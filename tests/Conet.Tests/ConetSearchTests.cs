@@ -79,8 +79,7 @@ namespace Conet.Tests
     
         /// <summary>
         /// A simple search adds unknown devices without their full search data, which the next full
-        /// search fills in. (Their NotFoundCnt of uint.MaxValue is reset here by the copy answered
-        /// to the second local address.)
+        /// search fills in.
         /// </summary>
         [Fact]
         public void SimpleSearchAddsUnknownDevices()

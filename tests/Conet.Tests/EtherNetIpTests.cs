@@ -5,7 +5,6 @@ namespace Conet.Tests
     using System.Threading;
     using Conet.Models;
     using Conet.Types;
-    using DeviceStandIn;
     using Xunit;
 
     /// <summary>
@@ -50,13 +49,7 @@ namespace Conet.Tests
             }
             finally
             {
-                // The manager merges the last round's replies on every call, so end on an empty
-                // round to keep them out of other tests.
                 ConetManager.Instance.ProductInfo = null;
-                EnipResponder.Answering = false;
-                ConetManager.Instance.UpdateDevices(ConetManager.UpdateTypes.EtherNetIPSearch);
-                Thread.Sleep(300);
-                EnipResponder.Answering = true;
             }
         }
     }

@@ -11,7 +11,7 @@ namespace Conet.Tests
     public class ManagerTests
     {
         /// <summary>
-        /// The local machine has the FF 02 id with the first MAC, one entry a veth address and port 9090.
+        /// The local machine has the FF 02 id with the first MAC, one entry the veth0 address and port 9090.
         /// </summary>
         [Fact]
         public void GetLocalMachineDescribesAdapters()
@@ -19,7 +19,6 @@ namespace Conet.Tests
             var dev = ConetManager.Instance.GetLocalMachine();
             var ips = dev.ConnectionInfo.IPv4.Select(x => x.IpAddress).ToList();
             Assert.Contains("10.99.0.1", ips);
-            Assert.Contains("10.99.0.2", ips);
             Assert.DoesNotContain("127.0.0.1", ips);
             Assert.All(dev.ConnectionInfo.IPv4, x => Assert.Equal(9090, (int)x.Port1.Number));
             Assert.StartsWith("FF0200000000" + dev.ConnectionInfo.IPv4[0].MacAddress, dev.DeviceId.Key);

@@ -33,12 +33,16 @@ namespace Conet.Tests
         public DeviceStandInHost Host { get; }
 
         /// <summary>
-        /// Stops the transport and the stand-in.
+        /// Stops the stand-in, then the transport.
         /// </summary>
         public void Dispose()
         {
-            ConetManager.Instance.StopConetComm();
             this.Host.Dispose();
+
+            // The manager merges the last ListIdentity round's replies on every call, so end on a
+            // round nobody answers to keep them out of other tests.
+            ConetManager.Instance.UpdateDevices(ConetManager.UpdateTypes.EtherNetIPSearch);
+            ConetManager.Instance.StopConetComm();
         }
     }
 }
