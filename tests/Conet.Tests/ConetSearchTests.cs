@@ -76,7 +76,7 @@ namespace Conet.Tests
             Assert.Null(ConetManager.Instance.GetDevice(id));
             Assert.False(ConetManager.Instance.SetLinkMode(id, ConetEnums.LinkModes.SelectedLink));
         }
-    
+
         /// <summary>
         /// A simple search adds unknown devices without their full search data, which the next full
         /// search fills in.
