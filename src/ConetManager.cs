@@ -20,6 +20,7 @@ namespace Conet
     using EZSWrapper.src;
     using ZentaVexIoTUnit;
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.IO;
@@ -205,7 +206,7 @@ namespace Conet
         /// needs it. Two callers waiting for the same kind of reply take turns, while different
         /// commands can wait in parallel.
         /// </summary>
-        private Dictionary<ConetEnums.ConetCommandCode, object> syncCommandLockObjects = new Dictionary<ConetEnums.ConetCommandCode, object>();
+        private ConcurrentDictionary<ConetEnums.ConetCommandCode, object> syncCommandLockObjects = new ConcurrentDictionary<ConetEnums.ConetCommandCode, object>();
 
         /// <summary>
         /// Timestamp of the last cloud request file. Together with countCloudUpload it counts
@@ -2264,11 +2265,14 @@ namespace Conet
         /// </summary>
         public void ClearRemoteSession()
         {
-            // Each stored session is disconnected, and the dictionary entries stay as they are.
+            // Each stored session is disconnected and its entry removed, so a later
+            // ConnectRemoteSession starts a new process.
             foreach (var session in this.remoteSessions.Values)
             {
                 session.Disconnect();
             }
+
+            this.remoteSessions.Clear();
         }
 
         /// <summary>
@@ -2882,7 +2886,7 @@ namespace Conet
             // Lock objects are added on first use, one per response code.
             if (!this.syncCommandLockObjects.ContainsKey(key))
             {
-                this.syncCommandLockObjects.Add(key, new object());
+                this.syncCommandLockObjects.TryAdd(key, new object());
             }
 
             int retryCount = 0;
@@ -3255,7 +3259,7 @@ namespace Conet
                         item.ConnectionInfo.IPv4[0].Port2 = theRes.ConnectionInfo.IPv4[0].Port2;
                     }
 
-                    if (item.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Rs232c | ConetEnums.ConnectionTypes.Usb))
+                    if ((item.ConnectionInfo.Type & (ConetEnums.ConnectionTypes.Rs232c | ConetEnums.ConnectionTypes.Usb)) != 0)
                     {
                         item.ConnectionInfo.SerialOptions = theRes.ConnectionInfo.SerialOptions;
                     }
@@ -4302,9 +4306,6 @@ namespace Conet
                 javaProcess.StartInfo.FileName = "java.exe";
                 javaProcess.StartInfo.Arguments = javaArg;
                 javaProcess.Start();
-                javaProcess.BeginOutputReadLine();
-                javaProcess.EnableRaisingEvents = true;
-                javaProcess.BeginErrorReadLine();
                 // Both handlers write connectingRemoteSession.Status from the process's reader
                 // threads, and the loop below reads it on this thread.
                 DataReceivedEventHandler outHandler = new DataReceivedEventHandler(this.OutputDataReceived);
@@ -4318,6 +4319,11 @@ namespace Conet
                 {
                     javaProcess.ErrorDataReceived += errHandler;
                 }
+
+                // Reading starts only once both handlers are attached, so no early line is lost.
+                javaProcess.BeginOutputReadLine();
+                javaProcess.EnableRaisingEvents = true;
+                javaProcess.BeginErrorReadLine();
 
                 var swbConnect = new Stopwatch();
                 swbConnect.Start();

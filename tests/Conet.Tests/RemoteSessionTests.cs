@@ -3,7 +3,7 @@ namespace Conet.Tests
     using System;
     using System.IO;
     using System.Net;
-        using Conet;
+    using Conet;
     using Conet.Models;
     using Xunit;
 
@@ -50,7 +50,7 @@ namespace Conet.Tests
         }
 
         /// <summary>
-        /// ClearRemoteSession ends the process.
+        /// ClearRemoteSession ends the process, and connecting the same device again starts a new one.
         /// </summary>
         [Fact]
         public void ClearEndsProcesses()
@@ -58,6 +58,8 @@ namespace Conet.Tests
             Assert.True(ConetManager.Instance.ConnectRemoteSession(NewDevice(3)));
             ConetManager.Instance.ClearRemoteSession();
             Assert.False(PortBound());
+            Assert.True(ConetManager.Instance.ConnectRemoteSession(NewDevice(3)));
+            Assert.True(PortBound());
         }
 
         private static Device NewDevice(byte n)
