@@ -569,9 +569,9 @@ namespace Conet
             // both lists equal, so the old ConetComm objects and the old local device stay.
             // Sorting makes the check ignore adapter order, and an adapter with two IPv4 addresses
             // adds its MAC twice to each list.
-            Device sourece = this.GetLocalMachineInfo();
+            Device source = this.GetLocalMachineInfo();
 
-            var srcMacs = sourece.ConnectionInfo.IPv4.ConvertAll(ip => ip.MacAddress);
+            var srcMacs = source.ConnectionInfo.IPv4.ConvertAll(ip => ip.MacAddress);
             var desMacs = this.localMachine.ConnectionInfo.IPv4.ConvertAll(ip => ip.MacAddress);
             srcMacs.Sort();
             desMacs.Sort();
@@ -580,7 +580,7 @@ namespace Conet
                 // Stopping first empties conetComms, so OpenConetComm refills it only from the new
                 // local machine's addresses.
                 this.StopConetComm();
-                this.localMachine = sourece;
+                this.localMachine = source;
                 this.OpenConetComm();
             }
         }
@@ -1146,7 +1146,7 @@ namespace Conet
                     };
                 ConetRegisterDataObject readData;
                 // This read carries no security fields because
-                // CreateConetSecurtyForRegisterCommand calls this method when the definitions are
+                // CreateConetSecurityForRegisterCommand calls this method when the definitions are
                 // missing. Going through the security builder would lead back here.
                 var ret = this.ProcessConetRegisterRead(target, sendParams, out readData, true);
                 if (ret == ComProcResult.Success)
@@ -1657,10 +1657,10 @@ namespace Conet
             {
                 ConetSecurityArea.TSendParameters securityParams = default;
                 AESParameters aesParam = null;
-                ComProcResult afpFuncRet = this.CreateConetSecurtyForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileUpload, ref securityParams, ref aesParam);
-                if (afpFuncRet != ComProcResult.Success)
+                ComProcResult securityRet = this.CreateConetSecurityForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileUpload, ref securityParams, ref aesParam);
+                if (securityRet != ComProcResult.Success)
                 {
-                    return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                    return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                 }
 
                 var command = new ConetFileUploadCommand(dev.DeviceId, this.localMachine.DeviceId, param, securityParams, aesParam);
@@ -1784,10 +1784,10 @@ namespace Conet
                 {
                     ConetSecurityArea.TSendParameters securityParams = default;
                     AESParameters aesParam = null;
-                    ComProcResult afpFuncRet = this.CreateConetSecurtyForFileCommand(dev, file.FullName, ConetEnums.ConetCommandCode.FileUpload, ref securityParams, ref aesParam);
-                    if (afpFuncRet != ComProcResult.Success)
+                    ComProcResult securityRet = this.CreateConetSecurityForFileCommand(dev, file.FullName, ConetEnums.ConetCommandCode.FileUpload, ref securityParams, ref aesParam);
+                    if (securityRet != ComProcResult.Success)
                     {
-                        return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                        return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                     }
 
                     var command = new ConetFileUploadCommand(dev.DeviceId, this.localMachine.DeviceId, param, securityParams, aesParam);
@@ -1916,10 +1916,10 @@ namespace Conet
                 {
                     ConetSecurityArea.TSendParameters securityParams = default;
                     AESParameters aesParam = null;
-                    ComProcResult afpFuncRet = this.CreateConetSecurtyForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileGetList, ref securityParams, ref aesParam);
-                    if (afpFuncRet != ComProcResult.Success)
+                    ComProcResult securityRet = this.CreateConetSecurityForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileGetList, ref securityParams, ref aesParam);
+                    if (securityRet != ComProcResult.Success)
                     {
-                        return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                        return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                     }
 
                     var command = new ConetFileGetListCommand(dev.DeviceId, this.localMachine.DeviceId, param, securityParams, aesParam);
@@ -2033,10 +2033,10 @@ namespace Conet
                 {
                     ConetSecurityArea.TSendParameters securityParams = default;
                     AESParameters aesParam = null;
-                    ComProcResult afpFuncRet = this.CreateConetSecurtyForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileDownload, ref securityParams, ref aesParam);
-                    if (afpFuncRet != ComProcResult.Success)
+                    ComProcResult securityRet = this.CreateConetSecurityForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileDownload, ref securityParams, ref aesParam);
+                    if (securityRet != ComProcResult.Success)
                     {
-                        return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                        return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                     }
 
                     var command = new ConetFileDownloadCommand(devId, this.localMachine.DeviceId, param, securityParams, aesParam);
@@ -2179,10 +2179,10 @@ namespace Conet
             {
                 ConetSecurityArea.TSendParameters securityParams = default;
                 AESParameters aesParam = null;
-                ComProcResult afpFuncRet = this.CreateConetSecurtyForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileDelete, ref securityParams, ref aesParam);
-                if (afpFuncRet != ComProcResult.Success)
+                ComProcResult securityRet = this.CreateConetSecurityForFileCommand(dev, path, ConetEnums.ConetCommandCode.FileDelete, ref securityParams, ref aesParam);
+                if (securityRet != ComProcResult.Success)
                 {
-                    return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                    return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                 }
 
                 var command = new ConetFileDeleteCommand(dev.DeviceId, this.localMachine.DeviceId, param, securityParams, aesParam);
@@ -2302,9 +2302,9 @@ namespace Conet
                 {
                     while (theConetComm.GetRecvQueueCount(ConetEnums.WdCommandCode.IPSettingCode) > 0)
                     {
-                        var theResessory
-                                        = (WdIpSettingCommand)theConetComm.DeqeueRecvQueue(ConetEnums.WdCommandCode.IPSettingCode);
-                        return theResessory;
+                        var theResponse
+                                        = (WdIpSettingCommand)theConetComm.DequeueRecvQueue(ConetEnums.WdCommandCode.IPSettingCode);
+                        return theResponse;
                     }
                 }
 
@@ -2592,7 +2592,7 @@ namespace Conet
             ushort startIndex = 0;
             // Maps each path to its options for each file command. Definitions for one path that
             // arrive on different pages are merged under the same key.
-            var ret2 = new Dictionary<string, Dictionary<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>>();
+            var definitions = new Dictionary<string, Dictionary<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>>();
             while (true)
             {
                 ConetRegisterReadCommand.TSendParameters sendParams
@@ -2609,19 +2609,19 @@ namespace Conet
                     return ret;
                 }
 
-                foreach (var defS in readData.FileSecurityDefinitions.Definitions)
+                foreach (var definition in readData.FileSecurityDefinitions.Definitions)
                 {
-                    string path = ConvertHelper.ToString(defS.Item1, pathEncoding);
-                    if (!ret2.ContainsKey(path))
+                    string path = ConvertHelper.ToString(definition.Item1, pathEncoding);
+                    if (!definitions.ContainsKey(path))
                     {
-                        ret2.Add(path, new Dictionary<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>());
+                        definitions.Add(path, new Dictionary<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>());
                     }
 
-                    foreach (var codeOption in defS.Item2)
+                    foreach (var codeOption in definition.Item2)
                     {
                         // A command code that appears twice for the same path makes Dictionary.Add
                         // throw ArgumentException.
-                        ret2[path].Add(codeOption.Item1, codeOption.Item2);
+                        definitions[path].Add(codeOption.Item1, codeOption.Item2);
                     }
                 }
 
@@ -2629,12 +2629,12 @@ namespace Conet
                 // and 2 end the loop when the tenth path is added, and an empty page ends it at
                 // any point.
                 if ((readData.FileSecurityDefinitions.Definitions.Count == 0)
-                 || ((readData.FileSecurityDefinitions.TotalCount == ret2.Count)))
+                 || ((readData.FileSecurityDefinitions.TotalCount == definitions.Count)))
                 {
-                    target.SecurityInfo.FileSecurityDefinitions = ret2;
+                    target.SecurityInfo.FileSecurityDefinitions = definitions;
                     return ComProcResult.Success;
                 }
-                else if (readData.FileSecurityDefinitions.TotalCount < ret2.Count)
+                else if (readData.FileSecurityDefinitions.TotalCount < definitions.Count)
                 {
                     return ComProcResult.OthersError;
                 }
@@ -2664,10 +2664,10 @@ namespace Conet
                 AESParameters aesParam = null;
                 if (!isSkipSecurity)
                 {
-                    ComProcResult afpFuncRet = this.CreateConetSecurtyForRegisterCommand(dev, sendParams.RegisterId, ConetEnums.ConetCommandCode.RegRead, ref securityParams, ref aesParam);
-                    if (afpFuncRet != ComProcResult.Success)
+                    ComProcResult securityRet = this.CreateConetSecurityForRegisterCommand(dev, sendParams.RegisterId, ConetEnums.ConetCommandCode.RegRead, ref securityParams, ref aesParam);
+                    if (securityRet != ComProcResult.Success)
                     {
-                        return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                        return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                     }
                 }
 
@@ -2721,10 +2721,10 @@ namespace Conet
             {
                 ConetSecurityArea.TSendParameters securityParams = default;
                 AESParameters aesParam = null;
-                ComProcResult afpFuncRet = this.CreateConetSecurtyForRegisterCommand(dev, sendParams.RegisterId, ConetEnums.ConetCommandCode.RegWrite, ref securityParams, ref aesParam);
-                if (afpFuncRet != ComProcResult.Success)
+                ComProcResult securityRet = this.CreateConetSecurityForRegisterCommand(dev, sendParams.RegisterId, ConetEnums.ConetCommandCode.RegWrite, ref securityParams, ref aesParam);
+                if (securityRet != ComProcResult.Success)
                 {
-                    return Tuple.Create<ComProcResult, ConetCommandBase>(afpFuncRet, null);
+                    return Tuple.Create<ComProcResult, ConetCommandBase>(securityRet, null);
                 }
 
                 var command = new ConetRegisterWriteCommand(target, this.localMachine.DeviceId, sendParams, securityParams, aesParam);
@@ -2767,7 +2767,7 @@ namespace Conet
         /// also reports it as required. Any failure while preparing them is returned, and the
         /// command is not sent.
         /// </summary>
-        private ComProcResult CreateConetSecurtyForRegisterCommand(Device dev, ConetEnums.RegisterId regId, ConetEnums.ConetCommandCode code, ref ConetSecurityArea.TSendParameters securityParams, ref AESParameters aesParam)
+        private ComProcResult CreateConetSecurityForRegisterCommand(Device dev, ConetEnums.RegisterId regId, ConetEnums.ConetCommandCode code, ref ConetSecurityArea.TSendParameters securityParams, ref AESParameters aesParam)
         {
             if (dev.SecurityInfo.RegisterSecurityDefinitions == null)
             {
@@ -2822,7 +2822,7 @@ namespace Conet
         /// path with no option for the command is refused with OperationLimiting before anything is
         /// sent.
         /// </summary>
-        private ComProcResult CreateConetSecurtyForFileCommand(Device dev, string targetPath, ConetEnums.ConetCommandCode code, ref ConetSecurityArea.TSendParameters securityParams, ref AESParameters aesParam)
+        private ComProcResult CreateConetSecurityForFileCommand(Device dev, string targetPath, ConetEnums.ConetCommandCode code, ref ConetSecurityArea.TSendParameters securityParams, ref AESParameters aesParam)
         {
             // まだファイルセキュリティ要求設定を取得していなかったら取得する
             if (dev.SecurityInfo.FileSecurityDefinitions == null)
@@ -2914,7 +2914,7 @@ namespace Conet
                         {
                             if (theConetComm.GetRecvQueueCount(key) > 0)
                             {
-                                retCommand = (ConetCommandBase)theConetComm.DeqeueRecvQueue(key);
+                                retCommand = (ConetCommandBase)theConetComm.DequeueRecvQueue(key);
                                 if (retCommand.IsAnalysisAbnormalTermination)
                                 {
                                     return Tuple.Create<ComProcResult, ConetCommandBase>(ComProcResult.OthersError, null);
@@ -3082,8 +3082,8 @@ namespace Conet
 
             // Encoding.ASCII turns any non-ASCII character into '?', so such passwords hash the
             // same as their '?' forms.
-            var stockArray = Encoding.ASCII.GetBytes(ConvertHelper.ToString(dev.SecurityInfo.TempStorageForPassword));
-            byte[] passAndChallengeCodeJoin = stockArray.Concat(dev.SecurityInfo.AuthChallengeCode).ToArray();
+            var passwordBytes = Encoding.ASCII.GetBytes(ConvertHelper.ToString(dev.SecurityInfo.TempStorageForPassword));
+            byte[] passAndChallengeCodeJoin = passwordBytes.Concat(dev.SecurityInfo.AuthChallengeCode).ToArray();
             digest = HashAlgorithmHelper.ComputeHashToBytes(passAndChallengeCodeJoin, HashAlgorithmHelper.HashAlgorithmTypes.SHA256);
             return ComProcResult.Success;
         }
@@ -3178,11 +3178,11 @@ namespace Conet
             List<ConetSearchCommand> ress = new List<ConetSearchCommand>();
 
             // 受信処理
-            foreach (ConetComm item in this.conetComms)
+            foreach (ConetComm theConetComm in this.conetComms)
             {
-                while (item.GetRecvQueueCount(ConetEnums.ConetCommandCode.DeviceSearch) > 0)
+                while (theConetComm.GetRecvQueueCount(ConetEnums.ConetCommandCode.DeviceSearch) > 0)
                 {
-                    var res = item.DeqeueRecvQueue(ConetEnums.ConetCommandCode.DeviceSearch);
+                    var res = theConetComm.DequeueRecvQueue(ConetEnums.ConetCommandCode.DeviceSearch);
 
                     if (!((ConetCommandBase)res).IsAnalysisAbnormalTermination)
                     {
@@ -3322,11 +3322,11 @@ namespace Conet
             List<ConetSimpleSearchCommand> ress = new List<ConetSimpleSearchCommand>();
 
             // 受信処理
-            foreach (ConetComm item in this.conetComms)
+            foreach (ConetComm theConetComm in this.conetComms)
             {
-                while (item.GetRecvQueueCount(ConetEnums.ConetCommandCode.DeviceSimpleSearch) > 0)
+                while (theConetComm.GetRecvQueueCount(ConetEnums.ConetCommandCode.DeviceSimpleSearch) > 0)
                 {
-                    var res = item.DeqeueRecvQueue(ConetEnums.ConetCommandCode.DeviceSimpleSearch);
+                    var res = theConetComm.DequeueRecvQueue(ConetEnums.ConetCommandCode.DeviceSimpleSearch);
 
                     if (!((ConetCommandBase)res).IsAnalysisAbnormalTermination)
                     {
@@ -3426,11 +3426,11 @@ namespace Conet
             List<WdSearchCommand> ress = new List<WdSearchCommand>();
 
             // 受信処理
-            foreach (ConetComm item in this.conetComms)
+            foreach (ConetComm theConetComm in this.conetComms)
             {
-                while (item.GetRecvQueueCount(ConetEnums.WdCommandCode.DeviceSearchCode) > 0)
+                while (theConetComm.GetRecvQueueCount(ConetEnums.WdCommandCode.DeviceSearchCode) > 0)
                 {
-                    var res = (WdSearchCommand)item.DeqeueRecvQueue(ConetEnums.WdCommandCode.DeviceSearchCode);
+                    var res = (WdSearchCommand)theConetComm.DequeueRecvQueue(ConetEnums.WdCommandCode.DeviceSearchCode);
                     ress.Add(res);
                 }
 
@@ -3449,18 +3449,18 @@ namespace Conet
                         if (!this.detectedDevs[theRes.DeviceId.Key].DeviceId.Type.HasFlag(ConetEnums.DeviceTypes.Conet))
                         {
                             // CONET検出＞WD検出の順場はWD検出を無視して、デバイスのIP情報と検出電源をリフレッシュする
-                            var item2 = this.detectedDevs[theRes.DeviceId.Key];
-                            item2.DetectedType = UpdateTypes.WdSearch;
-                            item2.NotFoundCnt = 0;
-                            item2.DeviceId.Type |= theRes.DeviceId.Type;
-                            item2.Name = theRes.UnitName;
-                            item2.Status.Operation = theRes.DeviceStatus.Operation;
-                            item2.ConnectionInfo.Type |= theRes.ConnectionInfo.Type;
+                            var item = this.detectedDevs[theRes.DeviceId.Key];
+                            item.DetectedType = UpdateTypes.WdSearch;
+                            item.NotFoundCnt = 0;
+                            item.DeviceId.Type |= theRes.DeviceId.Type;
+                            item.Name = theRes.UnitName;
+                            item.Status.Operation = theRes.DeviceStatus.Operation;
+                            item.ConnectionInfo.Type |= theRes.ConnectionInfo.Type;
                             // The reply's IPv4 entry object is stored directly, and its Port2
                             // protocol is then taken from the product table for this product id.
-                            item2.ConnectionInfo.IPv4[0] = theRes.ConnectionInfo.IPv4[0];
-                            item2.ConnectionInfo.IPv4[0].Port2.CommMethod = this.ProductInfo?[theRes.DeviceId.ProductId].Protocol ?? item2.ConnectionInfo.IPv4[0].Port2.CommMethod;
-                            item2.HardwareInfo = theRes.HardwareInfo;
+                            item.ConnectionInfo.IPv4[0] = theRes.ConnectionInfo.IPv4[0];
+                            item.ConnectionInfo.IPv4[0].Port2.CommMethod = this.ProductInfo?[theRes.DeviceId.ProductId].Protocol ?? item.ConnectionInfo.IPv4[0].Port2.CommMethod;
+                            item.HardwareInfo = theRes.HardwareInfo;
                         }
                     }
                     else
@@ -3496,14 +3496,14 @@ namespace Conet
                         if (dstCount > 0)
                         {
                             // 各応答ホスト分ループ
-                            for (int i2 = 0; i2 < dstCount; i2++)
+                            for (int i = 0; i < dstCount; i++)
                             {
                                 // Product ID
-                                ushort venderId = si.TargetItems[i2].VenderId;
-                                ushort productId = si.TargetItems[i2].ProductCode;
+                                ushort venderId = si.TargetItems[i].VenderId;
+                                ushort productId = si.TargetItems[i].ProductCode;
 
                                 // Device Type
-                                ushort btDevId = si.TargetItems[i2].DeviceType;
+                                ushort deviceType = si.TargetItems[i].DeviceType;
 
                                 // ID
                                 byte[] btId = new byte[12];
@@ -3521,8 +3521,8 @@ namespace Conet
                                 else
                                 {
                                     btId[0] = 0xFD;
-                                    btId[1] = (byte)((btDevId & 0xFF00) >> 8);
-                                    btId[2] = (byte)(btDevId & 0xFF);
+                                    btId[1] = (byte)((deviceType & 0xFF00) >> 8);
+                                    btId[2] = (byte)(deviceType & 0xFF);
                                 }
 
                                 // Byte 3 stays 0, bytes 4 to 7 hold the vendor id and product
@@ -3533,7 +3533,7 @@ namespace Conet
                                 btId[5] = (byte)(venderId & 0x00FF);
                                 btId[6] = (byte)((productId & 0xFF00) >> 8);
                                 btId[7] = (byte)(productId & 0x00FF);
-                                uint serialNum = si.TargetItems[i2].SerialNumber;
+                                uint serialNum = si.TargetItems[i].SerialNumber;
                                 btId[8] = (byte)((serialNum & 0xFF000000) >> 24);
                                 btId[9] = (byte)((serialNum & 0x00FF0000) >> 16);
                                 btId[10] = (byte)((serialNum & 0x0000FF00) >> 8);
@@ -3542,16 +3542,16 @@ namespace Conet
                                 // IP
                                 ConnectionInfo co = new ConnectionInfo();
                                 co.Type = ConetEnums.ConnectionTypes.EtherNetIp;
-                                co.IPv4[0].IpAddress = si.TargetItems[i2].SocketAddress.SinAddr;
+                                co.IPv4[0].IpAddress = si.TargetItems[i].SocketAddress.SinAddr;
 
                                 // Status
-                                DeviceStatus dt = new DeviceStatus();
-                                dt.Pushes = null; // EtherNetIP検索では何も取得しない
-                                dt.Operation = ConetEnums.OperationTypes.Unsupported;
-                                dt.Errors = null; // EtherNetIP検索では何も取得しない
+                                DeviceStatus status = new DeviceStatus();
+                                status.Pushes = null; // EtherNetIP検索では何も取得しない
+                                status.Operation = ConetEnums.OperationTypes.Unsupported;
+                                status.Errors = null; // EtherNetIP検索では何も取得しない
 
                                 // Device
-                                var dev = new Device(new DeviceId(btId), si.TargetItems[i2].ProductName, co, new HardwareInfo(), dt);
+                                var dev = new Device(new DeviceId(btId), si.TargetItems[i].ProductName, co, new HardwareInfo(), status);
 
                                 // The product filter runs after the id is built, because the
                                 // product id is read from the DeviceId made from those bytes.
@@ -3664,12 +3664,12 @@ namespace Conet
                 string solsaviaEipVenderId = "216";
                 foreach (int key in this.ProductInfo.Keys)
                 {
-                    var prs = this.ProductInfo[key];
+                    var product = this.ProductInfo[key];
                     // A product qualifies when bits 16 to 23 of its Key and its vendor id string
                     // both match fixed values.
-                    if (((prs.Key & 0xFF0000) == 0xFC0000) && (prs.VenderId == solsaviaEipVenderId))
+                    if (((product.Key & 0xFF0000) == 0xFC0000) && (product.VenderId == solsaviaEipVenderId))
                     {
-                        this.solsaviaEipProducts.Add(prs);
+                        this.solsaviaEipProducts.Add(product);
                     }
                 }
             }
@@ -3768,14 +3768,14 @@ namespace Conet
             // too.
             for (int i = 0; i < 1; i++)
             {
-                var rll = cmdArgs[i].Split(new[] { ',' });
-                int btIdLen = rll[10].Length / 2;
+                var fields = cmdArgs[i].Split(new[] { ',' });
+                int btIdLen = fields[10].Length / 2;
                 byte[] btId = new byte[btIdLen];
                 int btStartIndex = 0;
                 // Two hex digits make one id byte. Example: "A1B2" becomes 0xA1 and 0xB2.
                 for (int i2 = 0; i2 < btIdLen; i2++)
                 {
-                    btId[i2] = Convert.ToByte(rll[10].Substring(btStartIndex, 2), 16);
+                    btId[i2] = Convert.ToByte(fields[10].Substring(btStartIndex, 2), 16);
                     btStartIndex += 2;
                 }
 
@@ -3785,8 +3785,8 @@ namespace Conet
                 con.IPv4[0].Port1.Number = 0x8001;
                 con.Type = ConetEnums.ConnectionTypes.Cloud;
                 var hard = new HardwareInfo();
-                hard.FirmwareVersionForWd = rll[9];
-                var dev = new Device(di, rll[1], con, hard, new DeviceStatus());
+                hard.FirmwareVersionForWd = fields[9];
+                var dev = new Device(di, fields[1], con, hard, new DeviceStatus());
                 devs.Add(dev);
             }
 
@@ -4030,7 +4030,7 @@ namespace Conet
             }
 
             string fileSend = "3006_" + target.DeviceCodeString;
-            string libBasicSdk = Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
             var fileSendList = new List<string>();
             // The request holds a timestamp line, the request code with the local id, a
             // description, the target id with the register id in hex, and a closing "FF" line.
@@ -4039,14 +4039,14 @@ namespace Conet
             fileSendList.Add("Read IP Setting");
             fileSendList.Add(target.DeviceCodeString + "," + regId.ToString("X"));
             fileSendList.Add("FF");
-            File.WriteAllLines(libBasicSdk + fileSend, fileSendList, Encoding.UTF8);
+            File.WriteAllLines(tempPath + fileSend, fileSendList, Encoding.UTF8);
             var api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
-            var commandId = api.CloudFileUpload(libBasicSdk + fileSend);
+            var commandId = api.CloudFileUpload(tempPath + fileSend);
 
             // The request file is removed right after the upload, whether it succeeded or not.
             // File.Delete does not throw for a file that is already gone, so the second delete
             // further down does nothing.
-            File.Delete(libBasicSdk + fileSend);
+            File.Delete(tempPath + fileSend);
 
             if (commandId == null)
             {
@@ -4062,37 +4062,37 @@ namespace Conet
 
             do
             {
-                if (api.CloudFileDownload(libBasicSdk, fileRecv))
+                if (api.CloudFileDownload(tempPath, fileRecv))
                 {
-                    var frs = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(libBasicSdk + fileRecv, ',');
+                    var readlines = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
                     // Row 3 of the response, its fourth line, holds the result in column 2 and the
                     // settings in columns 3 to 18, in the order the write request sends them.
                     // DHCP, DNS and port enums arrive as hex and port numbers as decimal.
-                    if (Convert.ToUInt16(frs[3][2]) == 0)
+                    if (Convert.ToUInt16(readlines[3][2]) == 0)
                     {
                         var wantDev = this.GetDevice(target);
-                        wantDev.ConnectionInfo.IPv4[0].Dhcp = (ConetEnums.DhcpMode)Convert.ToByte(frs[3][3], 16);
-                        wantDev.ConnectionInfo.IPv4[0].IpAddress = frs[3][4];
-                        wantDev.ConnectionInfo.IPv4[0].Subnet = frs[3][5];
-                        wantDev.ConnectionInfo.IPv4[0].Gateway = frs[3][6];
-                        wantDev.ConnectionInfo.IPv4[0].Dns = (ConetEnums.DnsMode)Convert.ToByte(frs[3][7], 16);
-                        wantDev.ConnectionInfo.IPv4[0].PreferredDns = frs[3][8];
-                        wantDev.ConnectionInfo.IPv4[0].AlternateDns = frs[3][9];
-                        wantDev.ConnectionInfo.IPv4[0].MacAddress = frs[3][10];
-                        wantDev.ConnectionInfo.IPv4[0].Port1.Number = Convert.ToUInt16(frs[3][11]);
-                        wantDev.ConnectionInfo.IPv4[0].Port1.CommMethod = (ConetEnums.CommunicationProtocols)Convert.ToByte(frs[3][12], 16);
-                        wantDev.ConnectionInfo.IPv4[0].Port1.OpenMethod = (ConetEnums.OpenMethodTypes)Convert.ToByte(frs[3][13], 16);
-                        wantDev.ConnectionInfo.IPv4[0].Port1.ProtocolType = (ConetEnums.ProtocolTypes)Convert.ToByte(frs[3][14], 16);
-                        wantDev.ConnectionInfo.IPv4[0].Port2.Number = Convert.ToUInt16(frs[3][15]);
-                        wantDev.ConnectionInfo.IPv4[0].Port2.CommMethod = (ConetEnums.CommunicationProtocols)Convert.ToByte(frs[3][16], 16);
-                        wantDev.ConnectionInfo.IPv4[0].Port2.OpenMethod = (ConetEnums.OpenMethodTypes)Convert.ToByte(frs[3][17], 16);
-                        wantDev.ConnectionInfo.IPv4[0].Port2.ProtocolType = (ConetEnums.ProtocolTypes)Convert.ToByte(frs[3][18], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Dhcp = (ConetEnums.DhcpMode)Convert.ToByte(readlines[3][3], 16);
+                        wantDev.ConnectionInfo.IPv4[0].IpAddress = readlines[3][4];
+                        wantDev.ConnectionInfo.IPv4[0].Subnet = readlines[3][5];
+                        wantDev.ConnectionInfo.IPv4[0].Gateway = readlines[3][6];
+                        wantDev.ConnectionInfo.IPv4[0].Dns = (ConetEnums.DnsMode)Convert.ToByte(readlines[3][7], 16);
+                        wantDev.ConnectionInfo.IPv4[0].PreferredDns = readlines[3][8];
+                        wantDev.ConnectionInfo.IPv4[0].AlternateDns = readlines[3][9];
+                        wantDev.ConnectionInfo.IPv4[0].MacAddress = readlines[3][10];
+                        wantDev.ConnectionInfo.IPv4[0].Port1.Number = Convert.ToUInt16(readlines[3][11]);
+                        wantDev.ConnectionInfo.IPv4[0].Port1.CommMethod = (ConetEnums.CommunicationProtocols)Convert.ToByte(readlines[3][12], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Port1.OpenMethod = (ConetEnums.OpenMethodTypes)Convert.ToByte(readlines[3][13], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Port1.ProtocolType = (ConetEnums.ProtocolTypes)Convert.ToByte(readlines[3][14], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Port2.Number = Convert.ToUInt16(readlines[3][15]);
+                        wantDev.ConnectionInfo.IPv4[0].Port2.CommMethod = (ConetEnums.CommunicationProtocols)Convert.ToByte(readlines[3][16], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Port2.OpenMethod = (ConetEnums.OpenMethodTypes)Convert.ToByte(readlines[3][17], 16);
+                        wantDev.ConnectionInfo.IPv4[0].Port2.ProtocolType = (ConetEnums.ProtocolTypes)Convert.ToByte(readlines[3][18], 16);
                         // Stores the same object back under the target's key.
                         this.detectedDevs[target.Key] = wantDev;
                         ret = true;
                     }
 
-                    File.Delete(libBasicSdk + fileRecv);
+                    File.Delete(tempPath + fileRecv);
                     break;
                 }
 
@@ -4109,7 +4109,7 @@ namespace Conet
             }
             while (true);
 
-            File.Delete(libBasicSdk + fileSend);
+            File.Delete(tempPath + fileSend);
 
             if (!ret)
             {
@@ -4177,7 +4177,7 @@ namespace Conet
             }
 
             string fileSend = "3008_" + target.DeviceCodeString;
-            string libBasicSdk = Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
             var fileSendList = new List<string>();
             fileSendList.Add(cTime.ToString("yyyy") + "-" + cTime.ToString("MM") + "-" + cTime.ToString("dd") + "T" + cTime.ToString("HH:mm:ss"));
             fileSendList.Add("3008," + this.localMachine.DeviceId.DeviceCodeString);
@@ -4205,11 +4205,11 @@ namespace Conet
             wrStr += "," + eo.Port2.ProtocolType.ToString("X");
             fileSendList.Add(wrStr);
             fileSendList.Add("FF");
-            File.WriteAllLines(libBasicSdk + fileSend, fileSendList, Encoding.UTF8);
+            File.WriteAllLines(tempPath + fileSend, fileSendList, Encoding.UTF8);
 
             var api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
-            var cmdInfo = api.CloudFileUpload(libBasicSdk + fileSend);
-            File.Delete(libBasicSdk + fileSend);
+            var cmdInfo = api.CloudFileUpload(tempPath + fileSend);
+            File.Delete(tempPath + fileSend);
 
             if (cmdInfo == null)
             {
@@ -4224,9 +4224,9 @@ namespace Conet
             api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
             do
             {
-                if (api.CloudFileDownload(libBasicSdk, fileRecv))
+                if (api.CloudFileDownload(tempPath, fileRecv))
                 {
-                    var readlines = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(libBasicSdk + fileRecv, ',');
+                    var readlines = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
                     // Only the result code in column 2 of the fourth line is checked. The settings
                     // the device reports back are ignored.
                     if (Convert.ToUInt16(readlines[3][2]) == 0)
@@ -4234,7 +4234,7 @@ namespace Conet
                         ret = true;
                     }
 
-                    File.Delete(libBasicSdk + fileRecv);
+                    File.Delete(tempPath + fileRecv);
                     break;
                 }
 
@@ -4249,7 +4249,7 @@ namespace Conet
             }
             while (true);
 
-            File.Delete(libBasicSdk + fileSend);
+            File.Delete(tempPath + fileSend);
 
             if (!ret)
             {

@@ -104,7 +104,7 @@ namespace Conet.Drivers.Conet
         /// <summary>
         /// Takes the oldest reply under a key; null when there is none.
         /// </summary>
-        public object DeqeueRecvQueue(Enum key)
+        public object DequeueRecvQueue(Enum key)
         {
             object result = null;
             if (this.recvQueues.TryGetValue(key, out var queue))
