@@ -262,7 +262,6 @@ namespace Conet
         {
             // 初期化
             this.CharacterCode = ConetEnums.CharacterCodes.Shift_JIS;
-            this.CharacterCode = ConetEnums.CharacterCodes.Shift_JIS;
             this.Ttl = 2;
             this.localMachine = this.GetLocalMachineInfo();
             this.linkSelectedDevices = new List<DeviceId>();
@@ -548,8 +547,7 @@ namespace Conet
             // Scans the values for a matching Key and returns null when the device is not
             // registered. Most operations below use the result directly, so their target must come
             // from the registry.
-            var wantDev = this.detectedDevs.Values.Where(x => x.DeviceId.Key == id.Key).ToList();
-            return wantDev.FirstOrDefault();
+            return this.detectedDevs.Values.FirstOrDefault(x => x.DeviceId.Key == id.Key);
         }
 
         public Device GetLocalMachine()
@@ -1412,8 +1410,7 @@ namespace Conet
                         RegisterData = new ConetRegisterDataObject() { IPv4Main = eo },
                     };
 
-                var ret = this.ProcessConetRegisterWrite(target, sendParams);
-                return ret;
+                return this.ProcessConetRegisterWrite(target, sendParams);
             }
 
             // WD replies carry their own error codes. A mode error becomes OperationLimiting, a
@@ -2302,9 +2299,7 @@ namespace Conet
                 {
                     while (theConetComm.GetRecvQueueCount(ConetEnums.WdCommandCode.IPSettingCode) > 0)
                     {
-                        var theResponse
-                                        = (WdIpSettingCommand)theConetComm.DequeueRecvQueue(ConetEnums.WdCommandCode.IPSettingCode);
-                        return theResponse;
+                        return (WdIpSettingCommand)theConetComm.DequeueRecvQueue(ConetEnums.WdCommandCode.IPSettingCode);
                     }
                 }
 
@@ -2924,8 +2919,7 @@ namespace Conet
                             }
                         }
 
-                        var checkTimeout = stopWatchTimeoutLoop.Elapsed;
-                        if (checkTimeout.Seconds >= timeout)
+                        if (stopWatchTimeoutLoop.Elapsed.Seconds >= timeout)
                         {
                             if (++retryCount <= retryCnt)
                             {
@@ -3119,7 +3113,7 @@ namespace Conet
         /// </summary>
         private void IncrementNotFoundCount(UpdateTypes type)
         {
-            List<UpdateTypes> list = Enum.GetValues(typeof(UpdateTypes)).Cast<UpdateTypes>().Where(x => (ushort)x != (ushort)UpdateTypes.None).Where(x => type.HasFlag(x)).ToList();
+            List<UpdateTypes> list = Enum.GetValues(typeof(UpdateTypes)).Cast<UpdateTypes>().Where(x => x != UpdateTypes.None).Where(x => type.HasFlag(x)).ToList();
             var temp = new List<Device>();
             list.ForEach(x => temp.AddRange(this.detectedDevs.Values.Where(dev => (dev.DetectedType & x) == x)));
 
@@ -3797,7 +3791,7 @@ namespace Conet
         {
             // No misses are counted here. A known device takes its NotFoundCnt, status, IPv4 list
             // and hardware info from the cloud result and becomes CloudSearch-detected.
-            var search = new Cloud.CloudSearch();
+            var search = new CloudSearch();
             foreach (var dev in search.GetDevices())
             {
                 if (this.ProductInfo == null || this.ProductInfo.ContainsKey(dev.DeviceId.ProductId))
@@ -3843,7 +3837,6 @@ namespace Conet
                         // The status is rebuilt through DeviceMockManager for this product id and
                         // then assigned to the registered device, replacing its status object.
                         dev.Status = DeviceMockManager.UpdateMockDeviceStatus(dev.DeviceId.ProductId);
-                        dev.DetectedType = UpdateTypes.MockSearch;
                         Device targetDev = this.detectedDevs[dev.DeviceId.Key];
                         targetDev.NotFoundCnt = 0;
                         targetDev.Name = dev.Name;
@@ -4040,7 +4033,7 @@ namespace Conet
             fileSendList.Add(target.DeviceCodeString + "," + regId.ToString("X"));
             fileSendList.Add("FF");
             File.WriteAllLines(tempPath + fileSend, fileSendList, Encoding.UTF8);
-            var api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
+            var api = new WebAPIAccsess(uri, proxy, id, pwd, apiKey);
             var commandId = api.CloudFileUpload(tempPath + fileSend);
 
             // The request file is removed right after the upload, whether it succeeded or not.
@@ -4058,13 +4051,13 @@ namespace Conet
             string fileRecv = "3007_" + target.DeviceCodeString;
 
             uri = "https://cloud-api.example/command/response/" + commandId.command_id + "/" + target.DeviceCodeString;
-            api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
+            api = new WebAPIAccsess(uri, proxy, id, pwd, apiKey);
 
             do
             {
                 if (api.CloudFileDownload(tempPath, fileRecv))
                 {
-                    var readlines = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
+                    var readlines = FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
                     // Row 3 of the response, its fourth line, holds the result in column 2 and the
                     // settings in columns 3 to 18, in the order the write request sends them.
                     // DHCP, DNS and port enums arrive as hex and port numbers as decimal.
@@ -4098,10 +4091,8 @@ namespace Conet
 
                 Thread.Sleep(500);
 
-                var checkTimeout = swbUpload.Elapsed;
-
                 // A timeout only logs and leaves ret false, which gives UnknownError.
-                if (checkTimeout.Seconds >= CloudIpsettingReadTimeout)
+                if (swbUpload.Elapsed.Seconds >= CloudIpsettingReadTimeout)
                 {
                     ConetLog.Print(LogLevels.Error, LogTypes.Others, "WeibAPI-ファイルダウンロードに失敗(タイムアウト) File[" + fileSend + "]\n");
                     break;
@@ -4207,7 +4198,7 @@ namespace Conet
             fileSendList.Add("FF");
             File.WriteAllLines(tempPath + fileSend, fileSendList, Encoding.UTF8);
 
-            var api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
+            var api = new WebAPIAccsess(uri, proxy, id, pwd, apiKey);
             var cmdInfo = api.CloudFileUpload(tempPath + fileSend);
             File.Delete(tempPath + fileSend);
 
@@ -4221,12 +4212,12 @@ namespace Conet
             string fileRecv = "3009_" + target.DeviceCodeString;
 
             uri = "https://cloud-api.example/command/response/" + cmdInfo.command_id + "/" + target.DeviceCodeString;
-            api = new ZentaVexIoTUnit.WebAPIAccsess(uri, proxy, id, pwd, apiKey);
+            api = new WebAPIAccsess(uri, proxy, id, pwd, apiKey);
             do
             {
                 if (api.CloudFileDownload(tempPath, fileRecv))
                 {
-                    var readlines = ConetCommon.Utilities.Helpers.FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
+                    var readlines = FileHelper.ReadSeparatedFile(tempPath + fileRecv, ',');
                     // Only the result code in column 2 of the fourth line is checked. The settings
                     // the device reports back are ignored.
                     if (Convert.ToUInt16(readlines[3][2]) == 0)
@@ -4240,8 +4231,7 @@ namespace Conet
 
                 Thread.Sleep(500);
 
-                var checkTimeout = swbUpload.Elapsed;
-                if (checkTimeout.Seconds >= CloudIpsettingWriteTimeout)
+                if (swbUpload.Elapsed.Seconds >= CloudIpsettingWriteTimeout)
                 {
                     ConetLog.Print(LogLevels.Error, LogTypes.Others, "WeibAPI-ファイルダウンロードに失敗(タイムアウト) File[" + fileSend + "]\n");
                     break;
@@ -4308,17 +4298,8 @@ namespace Conet
                 javaProcess.Start();
                 // Both handlers write connectingRemoteSession.Status from the process's reader
                 // threads, and the loop below reads it on this thread.
-                DataReceivedEventHandler outHandler = new DataReceivedEventHandler(this.OutputDataReceived);
-                DataReceivedEventHandler errHandler = new DataReceivedEventHandler(this.ErrorDataReceived);
-                if (outHandler != null)
-                {
-                    javaProcess.OutputDataReceived += outHandler;
-                }
-
-                if (errHandler != null)
-                {
-                    javaProcess.ErrorDataReceived += errHandler;
-                }
+                javaProcess.OutputDataReceived += this.OutputDataReceived;
+                javaProcess.ErrorDataReceived += this.ErrorDataReceived;
 
                 // Reading starts only once both handlers are attached, so no early line is lost.
                 javaProcess.BeginOutputReadLine();
