@@ -2875,7 +2875,7 @@ namespace Conet
         /// seconds before CommunicationError. A reply the parser marks abnormal returns OthersError
         /// at once, without a resend.
         /// </summary>
-        private Tuple<ComProcResult, ConetCommandBase> SendConetCommandSync(ConetCommandBase command, int retryCnt = 0, int timeout = 5)
+        private Tuple<ComProcResult, ConetCommandBase> SendConetCommandSync(ConetCommandBase command, int retryCnt = 0, int timeout = SyncCommandTimeout)
         {
             var key = (ConetEnums.ConetCommandCode)(byte)((byte)command.GetCommandCode() + 1);
             // Lock objects are added on first use, one per response code.
@@ -3758,9 +3758,7 @@ namespace Conet
     "00,Axeda Test,FP7,00,0000,00,0004,192.168.1.5,00,12.34.5678,00530000FFFF00C0A8601234",
 };
 
-            // The bound covers the single record in cmdArgs, so adding a record means raising it
-            // too.
-            for (int i = 0; i < 1; i++)
+            for (int i = 0; i < cmdArgs.Length; i++)
             {
                 var fields = cmdArgs[i].Split(new[] { ',' });
                 int btIdLen = fields[10].Length / 2;
@@ -3927,8 +3925,8 @@ namespace Conet
                                 co.IPv4[ip4Count].MacAddress = mac;
                                 co.IPv4[ip4Count].Subnet = subNet;
                                 co.IPv4[ip4Count].Gateway = gateWayIp;
-                                // Every local entry advertises port 9090 as Port1.
-                                co.IPv4[ip4Count].Port1.Number = 9090;
+                                // Every local entry advertises the Conet port as Port1.
+                                co.IPv4[ip4Count].Port1.Number = ConetComm.ConetPort;
                                 ip4Count++;
                             }
                         }
