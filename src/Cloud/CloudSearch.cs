@@ -33,20 +33,20 @@ namespace Conet.Cloud
 
             foreach (string line in File.ReadAllLines(folder + fileName))
             {
-                var rll = line.Split(',');
-                if (rll.Length < 11)
+                var fields = line.Split(',');
+                if (fields.Length < 11)
                 {
                     continue;
                 }
 
-                var di = new DeviceId(Convert.FromHexString(rll[10]));
+                var di = new DeviceId(Convert.FromHexString(fields[10]));
                 di.Type = ConetEnums.DeviceTypes.Conet;
                 var con = new ConnectionInfo();
                 con.IPv4[0].Port1.Number = 0x8001;
                 con.Type = ConetEnums.ConnectionTypes.Cloud;
                 var hard = new HardwareInfo();
-                hard.FirmwareVersionForWd = rll[9];
-                devs.Add(new Device(di, rll[1], con, hard, new DeviceStatus()));
+                hard.FirmwareVersionForWd = fields[9];
+                devs.Add(new Device(di, fields[1], con, hard, new DeviceStatus()));
             }
 
             File.Delete(folder + fileName);
