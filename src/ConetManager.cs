@@ -2879,10 +2879,7 @@ namespace Conet
         {
             var key = (ConetEnums.ConetCommandCode)(byte)((byte)command.GetCommandCode() + 1);
             // Lock objects are added on first use, one per response code.
-            if (!this.syncCommandLockObjects.ContainsKey(key))
-            {
-                this.syncCommandLockObjects.TryAdd(key, new object());
-            }
+            this.syncCommandLockObjects.GetOrAdd(key, _ => new object());
 
             int retryCount = 0;
             Stopwatch stopWatchTimeoutLoop;
